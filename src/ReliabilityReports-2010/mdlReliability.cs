@@ -11,6 +11,7 @@ using Microsoft.Office.Interop.Excel;
 using ADODB;
 using System.Net;
 using System.Xml;
+using System.Text.RegularExpressions;
 using System.Runtime.InteropServices;
 using Word = Microsoft.Office.Interop.Word;
 
@@ -143,7 +144,7 @@ namespace ReliabilityAnalysis
                     Rpt_Name = Conversions.ToString(ds1.Tables[0].Rows[i][6]);
                     Generated_User = Conversions.ToString(ds1.Tables[0].Rows[i][7]);
 
-                    xmlFilePath = Templatepath + "\\ReliabilityReports.xml";
+                    xmlFilePath = Templatepath + "/ReliabilityReports.xml";
                     oxmlobj.Load(xmlFilePath);
 
                     if (Information.Err().Number > 0)
@@ -163,7 +164,7 @@ namespace ReliabilityAnalysis
 
 
                         //Open the two sheet Template report
-                        TemRepPath1 = Templatepath + "\\" + sTemplateName + ".xls";
+                        TemRepPath1 = Templatepath + "/" + sTemplateName + ".xls";
                         exwb = exObj.Workbooks.Add(TemRepPath1);
                         exObj.Visible = false;
 
@@ -197,7 +198,7 @@ namespace ReliabilityAnalysis
                                 adoRs = adoRs.NextRecordset(out object UU1);
                             }
                             adoRs = null;
-                            txtfilepath = oGenPath + "\\" + Report_Year + "_" + Report_Month_Char + "_" + FleetName + "_" + Rpt_Name + ".txt";
+                            txtfilepath = oGenPath + "/" + Report_Year + "_" + Report_Month_Char + "_" + FleetName + "_" + Rpt_Name + ".txt";
 
                             if (File.Exists(txtfilepath))
                             {
@@ -283,7 +284,7 @@ namespace ReliabilityAnalysis
                             }
 
 
-                            genFilePath = oGenPath + "\\" + Report_Year.ToString() + "_" + Report_Month_Char + "_" + FleetName + "_" + sTemplateName + ".xls";
+                            genFilePath = oGenPath + "/" + Report_Year.ToString() + "_" + Report_Month_Char + "_" + FleetName + "_" + sTemplateName + ".xls";
 
                             //if the file with the same name exists, delete it and save it
                             if (File.Exists(genFilePath))
@@ -336,7 +337,7 @@ namespace ReliabilityAnalysis
         {
 
             wdObj = new Microsoft.Office.Interop.Word.Application();
-            GenRepPathNew = Templatepath + "\\Consolidation_Template.docx";
+            GenRepPathNew = Templatepath + "/Consolidation_Template.docx";
             wdDoc = wdObj.Documents.Add(GenRepPathNew);
             qrySetOptChk = "SELECT setoptdtl_value" +
                  " FROM basra_set_option_dtl, " +
@@ -565,7 +566,7 @@ namespace ReliabilityAnalysis
             {
 
 
-                FilePath = oGenPath.ToString() + "\\" + GetDocumentName;
+                FilePath = oGenPath.ToString() + "/" + GetDocumentName;
 
 
                 wdObj.Selection.InsertFile(FilePath, "", false, false, false);
@@ -582,7 +583,27 @@ namespace ReliabilityAnalysis
             }
         }
 
+        //The method below adds a bookmark at each report's name, searching the reports in their order
+        //from the page break after the index
+        public static void AddBookMark()
+        {
+            Word.Range BookMarkRange = wdDoc.Content;
+            BookMarkRange.Find.Execute("^m");
+            int BookMarkFrom = BookMarkRange.End;
 
+            for (int b = 0; b <= dsConsGroup.Tables[0].Rows.Count - 1; b++)
+            {
+                string BookMarkFleet = dsConsGroup.Tables[0].Rows[b][1].ToString();
+                string BookMarkReport = dsConsGroup.Tables[0].Rows[b][6].ToString();
+
+                BookMarkRange.SetRange(BookMarkFrom, wdDoc.Content.End);
+                if (BookMarkRange.Find.Execute(BookMarkReport))
+                {
+                    wdDoc.Bookmarks.Add(Regex.Replace("Rpt_" + BookMarkFleet + "_" + BookMarkReport, @"\W", "_"), BookMarkRange);
+                    BookMarkFrom = BookMarkRange.End;
+                }
+            }
+        }
 
         //The method below adds the date and page numbers to the footer of the final document,
         //saves it in Word format, records it and uploads it
@@ -616,14 +637,9 @@ namespace ReliabilityAnalysis
                 //save the final generated document
 
 
-                wdDoc.SaveAs(GetLoginPath + "\\" + FileName + ".Docx");
+                wdDoc.SaveAs(GetLoginPath + "/" + FileName + ".Docx");
 
 
-
-                //close the final document word document
-                wdDoc.Close();
-                //quit the application
-                wdObj.Quit();
 
                 cmd.CommandType = CommandType.Text;
                 cmd.Parameters.Clear();
@@ -655,7 +671,7 @@ namespace ReliabilityAnalysis
                 /*Code for FileTrasnfer*/
 
                 Sfilename = FileName + ".Docx";
-                genFilePath = GetLoginPath + "\\" + FileName + ".Docx";
+                genFilePath = GetLoginPath + "/" + FileName + ".Docx";
                 string Ftppath = FtpPath + Sfilename;
 
                 client = new WebClient();
@@ -707,7 +723,7 @@ namespace ReliabilityAnalysis
 
                 GetDocumentName = YrMnt + "_" + FleetId + "_" + ReportName + ".docx";
 
-                string FilePath = oGenPath.ToString() + "\\" + GetDocumentName;
+                string FilePath = oGenPath.ToString() + "/" + GetDocumentName;
 
                 if (File.Exists(FilePath))
                 {
@@ -735,7 +751,7 @@ namespace ReliabilityAnalysis
             AdoConn.Open("", "", "", -1);
 
 
-            string indexXmlPath = Templatepath + "\\ReliabilityReports.xml";
+            string indexXmlPath = Templatepath + "/ReliabilityReports.xml";
             oxmlobj.Load(indexXmlPath);
 
             Rpt_Name = "Report Index";
@@ -748,7 +764,7 @@ namespace ReliabilityAnalysis
 
             //Open the two sheet Template report
 
-            TemRepPath1 = Templatepath + "\\" + sTemplateName + ".xls";
+            TemRepPath1 = Templatepath + "/" + sTemplateName + ".xls";
 
            exwb = exObj.Workbooks.Add(TemRepPath1);
             exObj.Visible = false;
@@ -788,7 +804,7 @@ namespace ReliabilityAnalysis
             ErrorReturn = Conversions.ToString(exObj.Run("FinalMacro", "" + oGenPath.ToString() + "", "" + Templatepath + ""));
 
             ErrorReturn = Strings.Replace(ErrorReturn, "'", "''", 1, -1, CompareMethod.Binary);
-            string indexFilePath = oGenPath.ToString() + "\\Generated_" + sTemplateName + ".xls";
+            string indexFilePath = oGenPath.ToString() + "/Generated_" + sTemplateName + ".xls";
 
 
             //If the file with the same name exists, delete it and save it
