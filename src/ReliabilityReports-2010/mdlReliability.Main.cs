@@ -61,7 +61,6 @@ namespace ReliabilityAnalysis
                     //The generated reports that wait for a report book
                     qryConschk = "SELECT COUNT(*) FROM " + oCurrDatabase + "..BASRA_Generated_ReportList_VW Where Ouinstance = " + sOUInst;
                     cmd.CommandText = qryConschk;
-                    sda.SelectCommand = cmd;
                     sda.Fill(ds2);
                     if (Conversions.ToInteger(ds2.Tables[0].Rows[0][0]) > 0)
                         Consolidate_Report();
