@@ -72,8 +72,7 @@ namespace Microsoft.Office.Interop.Excel
             get
             {
                 string name = Index as string ?? "Sheet" + Index;
-                if (!ByName.ContainsKey(name))
-                    ByName[name] = new Worksheet();
+                ByName.TryAdd(name, new Worksheet());
                 return ByName[name];
             }
         }
@@ -95,8 +94,9 @@ namespace Microsoft.Office.Interop.Excel
         public int CopyFromRecordset(object Data)
         {
             string topLeft = Address.Split(':')[0];
-            int column = topLeft.TakeWhile(char.IsLetter).Aggregate(0, (n, c) => n * 26 + char.ToUpper(c) - 'A' + 1);
-            int row = int.Parse(topLeft.Substring(topLeft.TakeWhile(char.IsLetter).Count()));
+            string letters = new string(topLeft.TakeWhile(char.IsLetter).ToArray());
+            int column = letters.Aggregate(0, (n, c) => n * 26 + char.ToUpper(c) - 'A' + 1);
+            int row = int.Parse(topLeft.Substring(letters.Length));
             DataTable table = ((ADODB.Recordset)Data).Table;
             for (int r = 0; r < table.Rows.Count; r++)
                 for (int c = 0; c < table.Columns.Count; c++)
