@@ -1,5 +1,6 @@
 // Stand-in for Microsoft.Office.Interop.Excel and its VBA editor (Microsoft.Vbe.Interop): a workbook is its sheets'
-// cells, saved as plain text. VBA cannot run here: Run and the removal of a module are noted in the workbook instead.
+// cells, saved as plain text. VBA cannot run here: Run and the removal of a module are noted in the workbook instead,
+// as is the file format that it is saved in.
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
@@ -7,7 +8,7 @@ using System.Linq;
 
 namespace Microsoft.Office.Interop.Excel
 {
-    public enum XlFileFormat { xlAddIn = 18 }
+    public enum XlFileFormat { xlExcel8 = 56 }
     public enum XlSaveAsAccessMode { xlNoChange = 1 }
 
     public class Application : _Application { }
@@ -56,7 +57,7 @@ namespace Microsoft.Office.Interop.Excel
             object ReadOnlyRecommended = null, object CreateBackup = null, XlSaveAsAccessMode AccessMode = XlSaveAsAccessMode.xlNoChange)
         {
             var lines = Sheets.ByName.SelectMany(sheet => sheet.Value.Cells.Select(cell => sheet.Key + "!" + cell.Key + "\t" + cell.Value));
-            File.WriteAllLines((string)Filename, lines.Concat(Notes));
+            File.WriteAllLines((string)Filename, lines.Concat(Notes).Concat(FileFormat == null ? new string[0] : new[] { "Saved as " + FileFormat }));
         }
 
         public void Close() => Owner.Open.Remove(this);

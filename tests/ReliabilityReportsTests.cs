@@ -26,7 +26,7 @@ public class ReliabilityReportsTests : IDisposable
         folder.GetResponse().Close();
     }
 
-    public void Dispose() => Sql("DROP DATABASE " + db);
+    public void Dispose() => Sql("DROP DATABASE " + db + "; DROP DATABASE IF EXISTS " + db + "_2");
 
     static string Exec(string file, string args, string input, string dir = null)
     {
@@ -42,9 +42,9 @@ public class ReliabilityReportsTests : IDisposable
     string Sql(string sql) => Exec("mariadb", "-h127.0.0.1 -ureliability -preliability -N -B " + db, sql);
 
     // Starts the program with its settings; returns what it wrote to ErrorLog.txt
-    string Run(string ftpPath)
+    string Run(string ftpPath, string databases = null)
     {
-        File.WriteAllLines(work + "/ReliabilityReports.cfg", new[] { "127.0.0.1", db, "reliability", "reliability", Source + "/Templates", ftpPath });
+        File.WriteAllLines(work + "/ReliabilityReports.cfg", new[] { "127.0.0.1", databases ?? db, "reliability", "reliability", Source + "/Templates", ftpPath });
         Exec("dotnet", AppContext.BaseDirectory + "ReliabilityReports.dll", "", work);
         return File.Exists(work + "/ErrorLog.txt") ? File.ReadAllText(work + "/ErrorLog.txt") : "";
     }
@@ -61,7 +61,7 @@ public class ReliabilityReportsTests : IDisposable
 
     void AssertBothReportsGenerated()
     {
-        string macro = "Run FinalMacro(Generated, {0}, " + Source + "/Templates)\nRemove CommonFunction\nRemove Module1\n";
+        string macro = "Run FinalMacro(Generated, {0}, " + Source + "/Templates)\nRemove CommonFunction\nRemove Module1\nSaved as xlExcel8\n";
         Assert.Equal("Sheet1!A4\tPN-100\nSheet1!B4\t32\nSheet1!C4\t2\nSheet1!A5\tPN-200\nSheet1!B5\t29\nSheet1!C5\t1\n" +
             "Sheet2!A4\tScheduled\nSheet2!B4\t1\nSheet2!A5\tUnscheduled\nSheet2!B5\t2\n" + string.Format(macro, 2), Generated("2026_Nov_A320_CompRemoval.xls"));
         Assert.Equal("Sheet1!B5\t29\nSheet1!C5\t1\nSheet1!D5\t1\nSheet1!B6\t32\nSheet1!C6\t2\nSheet1!D6\t1\n" + string.Format(macro, 1), Generated("2026_Nov_A320_AtaSummary.xls"));
@@ -90,10 +90,11 @@ public class ReliabilityReportsTests : IDisposable
     static string Document(string fleet, string report) => "Reliability report\n" + report + "\n" + fleet + ", Nov 2026\n";
 
     // Two reports generated for each of two fleets, and the documents that the templates' macro leaves
+    const string GeneratedRequests = "INSERT INTO BASRA_Rel_Report_Request (OuInstance, FleetId, RptYear, RptMonth, RptMonthText, ReportName, GeneratedUser, Status, GenReportName)" +
+        " SELECT 1, f, 2026, 11, 'Nov', ReportName, 'planner', 'G', CONCAT('2026_Nov_', f, '_', ReportName) FROM BASRA_Rel_Report_List, (SELECT 'A320' f UNION SELECT 'B737') fleets;";
     void GenerateBothReportsForTwoFleets(string missingDocument)
     {
-        Sql("INSERT INTO BASRA_Rel_Report_Request (OuInstance, FleetId, RptYear, RptMonth, RptMonthText, ReportName, GeneratedUser, Status, GenReportName)" +
-            " SELECT 1, f, 2026, 11, 'Nov', ReportName, 'planner', 'G', CONCAT('2026_Nov_', f, '_', ReportName) FROM BASRA_Rel_Report_List, (SELECT 'A320' f UNION SELECT 'B737') fleets");
+        Sql(GeneratedRequests);
         File.WriteAllText(work + "/Generated/Index.docx", Index);
         foreach (string fleet in new[] { "A320", "B737" })
             foreach (string report in new[] { "Component Removals", "ATA Removal Summary" })
@@ -125,6 +126,19 @@ public class ReliabilityReportsTests : IDisposable
         Assert.Equal("A320\tATA Removal Summary\t2026_Nov_Systems.Docx\nA320\tComponent Removals\t2026_Nov_Components.Docx\n" +
             "B737\tATA Removal Summary\t2026_Nov_Systems.Docx\nB737\tComponent Removals\t2026_Nov_Components.Docx\n",
             Sql("SELECT FleetId, ReportName, ConsReportName FROM BASRA_Rel_Report_Request WHERE Status = 'C' ORDER BY FleetId, ReportName"));
+    }
+
+    // The second database has no book option: its books are by report group, not by the first database's option
+    [Fact]
+    public void ConsolidatesEachDatabaseByItsOwnBookOption()
+    {
+        Sql("UPDATE basra_set_option_dtl SET setoptdtl_value = '1' WHERE SetOptdtl_OptKeyCode = 1");
+        GenerateBothReportsForTwoFleets(null);
+        Sql("CREATE DATABASE " + db + "_2; USE " + db + "_2;" + File.ReadAllText(Source + "/ReliabilityReports.sql") + GeneratedRequests +
+            "DELETE FROM basra_set_option_dtl WHERE SetOptdtl_OptKeyCode = 1");
+        Assert.Equal("", Run(ftp, db + "," + db + "_2"));
+        AssertBook("2026_Nov_A320.Docx", "A320 Component Removals", "A320 ATA Removal Summary");
+        AssertBook("2026_Nov_Components.Docx", "A320 Component Removals", "B737 Component Removals");
     }
 
     [Fact]

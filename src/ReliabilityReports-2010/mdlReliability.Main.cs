@@ -73,6 +73,7 @@ namespace ReliabilityAnalysis
                 ds.Clear();
                 ds1.Clear();
                 ds2.Clear();
+                dsSetOption.Clear();
                 conn.Close();
             }
 

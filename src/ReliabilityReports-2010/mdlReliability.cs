@@ -235,6 +235,7 @@ namespace ReliabilityAnalysis
                             }
                             catch(Exception e1)
                             {
+                                ErrorReturn = e1.Message;
                                 Errorlog(e1.Message);
                             }
 
@@ -293,7 +294,7 @@ namespace ReliabilityAnalysis
                             }
 
 
-                            exwb.SaveAs(genFilePath, XlFileFormat.xlAddIn, Missing.Value, Missing.Value, Missing.Value, Missing.Value, XlSaveAsAccessMode.xlNoChange);
+                            exwb.SaveAs(genFilePath, XlFileFormat.xlExcel8, Missing.Value, Missing.Value, Missing.Value, Missing.Value, XlSaveAsAccessMode.xlNoChange);
                             exwb.Close();
                             #endregion
 
@@ -353,7 +354,7 @@ namespace ReliabilityAnalysis
             sda.SelectCommand = cmd;
             sda.Fill(dsSetOption);
 
-            SetOptn = "";
+            SetOptn = "0";
             if (dsSetOption.Tables[0].Rows.Count > 0)
                 SetOptn = dsSetOption.Tables[0].Rows[0][0].ToString();
 
@@ -383,6 +384,7 @@ namespace ReliabilityAnalysis
                     sda.Fill(dsConsGroup);
                     cmd.Parameters.Clear();
                     PageIndexing();
+                    wdDoc.Close();
                     wdDoc = wdObj.Documents.Add(GenRepPathNew);
 
                     FlagY = 0;
@@ -468,6 +470,7 @@ namespace ReliabilityAnalysis
                     cmd.Parameters.Clear();
                     PageIndexing();
 
+                    wdDoc.Close();
                     wdDoc = wdObj.Documents.Add(GenRepPathNew);
 
                     FlagY = 0;
