@@ -132,11 +132,12 @@ public class ReliabilityReportsTests : IDisposable
     [Fact]
     public void ConsolidatesEachDatabaseByItsOwnBookOption()
     {
+        string second = db + "_2";
         Sql("UPDATE basra_set_option_dtl SET setoptdtl_value = '1' WHERE SetOptdtl_OptKeyCode = 1");
         GenerateBothReportsForTwoFleets(null);
-        Sql("CREATE DATABASE " + db + "_2; USE " + db + "_2;" + File.ReadAllText(Source + "/ReliabilityReports.sql") + GeneratedRequests +
+        Sql("CREATE DATABASE " + second + "; USE " + second + ";" + File.ReadAllText(Source + "/ReliabilityReports.sql") + GeneratedRequests +
             "DELETE FROM basra_set_option_dtl WHERE SetOptdtl_OptKeyCode = 1");
-        Assert.Equal("", Run(ftp, db + "," + db + "_2"));
+        Assert.Equal("", Run(ftp, db + "," + second));
         AssertBook("2026_Nov_A320.Docx", "A320 Component Removals", "A320 ATA Removal Summary");
         AssertBook("2026_Nov_Components.Docx", "A320 Component Removals", "B737 Component Removals");
     }
