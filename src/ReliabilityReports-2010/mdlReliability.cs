@@ -175,7 +175,7 @@ namespace ReliabilityAnalysis
 
                         qryCommandText = "EXEC " + SqlQuoteName(Sp_Name) + " 1,'" + SqlQuote(OUINSTANCE) + "','service','" + SqlQuote(Generated_User) + "','" +
                         SqlQuote(FleetName) + "','" + Conversions.ToString(Report_Month_Int) + "','" + SqlQuote(Report_Year) + "','ToolGuid'";
-                        adoRs = AdoConn.Execute(qryCommandText, out object UU);
+                        adoRs = AdoConn.Execute(qryCommandText, out _);
 
                         if (Information.Err().Number > 0)
                         {
@@ -195,7 +195,7 @@ namespace ReliabilityAnalysis
                                 SheetVar = Conversions.ToInteger(SheetVar);
                                 ((Microsoft.Office.Interop.Excel.Worksheet)exwb.Sheets[SheetVar]).Range[rangevar].CopyFromRecordset(adoRs);
                                 oColumns = oColumns.NextSibling;
-                                adoRs = adoRs.NextRecordset(out object UU1);
+                                adoRs = adoRs.NextRecordset(out _);
                             }
                             adoRs = null;
                             txtfilepath = oGenPath + "/" + Report_Year + "_" + Report_Month_Char + "_" + FleetName + "_" + Rpt_Name + ".txt";
@@ -675,7 +675,6 @@ namespace ReliabilityAnalysis
 
                 Sfilename = FileName + ".Docx";
                 genFilePath = GetLoginPath + "/" + FileName + ".Docx";
-                string Ftppath = FtpPath + Sfilename;
 
                 client = new WebClient();
 
@@ -685,7 +684,7 @@ namespace ReliabilityAnalysis
                 {
 
                     client.Credentials = new NetworkCredential("<ftp-user>", "<ftp-password>");
-                    client.UploadFile(new Uri(Ftppath), genFilePath);
+                    client.UploadFile(new Uri(FtpPath + Sfilename), genFilePath);
 
 
                 }
@@ -783,7 +782,7 @@ namespace ReliabilityAnalysis
 
             qryCommandText = "exec " + Sp_Name + " 1," + sOUInst + ",'" + SqlQuote(SetOptn) + "','" + SqlQuote(ReportFleet) + "','" + SqlQuote(ReportGroup) + "','" + SqlQuote(YearMonth) + "'";
 
-            adoRs = AdoConn.Execute(qryCommandText, out object UU);
+            adoRs = AdoConn.Execute(qryCommandText, out _);
             //For each Sheet copy the data and execute the macro
             for (int j = 0; j <= oReport.ChildNodes.Count - 1; j++)
             {
@@ -797,7 +796,7 @@ namespace ReliabilityAnalysis
                 oColumns = oColumns.NextSibling;
 
 
-                adoRs = adoRs.NextRecordset(out object UU1);
+                adoRs = adoRs.NextRecordset(out _);
             }
 
             adoRs = null;
