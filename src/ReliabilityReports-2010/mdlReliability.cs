@@ -215,7 +215,7 @@ namespace ReliabilityAnalysis
                             sda.Fill(ds3);
                             cmd.Parameters.Clear();
 
-                            getVersionNo = Conversions.ToString(1);
+                            getVersionNo = "1";
                             if (ds3.Tables[0].Rows.Count > 0)
                             {
                                 getVersionNo = Conversions.ToString(ds3.Tables[0].Rows[0][0]);
@@ -231,7 +231,7 @@ namespace ReliabilityAnalysis
                             //		application) and was throwing error and stopping process
                             try
                             {
-                                ErrorReturn = Conversions.ToString(exObj.Run("FinalMacro", "" + oGenPath + "", "" + getVersionNo + "", "" + Templatepath + ""));
+                                ErrorReturn = Conversions.ToString(exObj.Run("FinalMacro", oGenPath, getVersionNo, Templatepath));
                             }
                             catch(Exception e1)
                             {
@@ -622,7 +622,7 @@ namespace ReliabilityAnalysis
 
 
                 //Footer
-                Word.Section Section = (Word.Section)wdObj.ActiveDocument.Sections[1];
+                Word.Section Section = wdObj.ActiveDocument.Sections[1];
                 Section.Footers[WdHeaderFooterIndex.wdHeaderFooterPrimary].Range.Text = Conversions.ToString(DateAndTime.Now);
                 Word.HeaderFooter RepProdDate;
                 RepProdDate = Section.Footers[WdHeaderFooterIndex.wdHeaderFooterPrimary];
@@ -803,7 +803,7 @@ namespace ReliabilityAnalysis
             AdoConn.Close();
             exObj.Application.DisplayAlerts = false;
 
-            ErrorReturn = Conversions.ToString(exObj.Run("FinalMacro", "" + oGenPath.ToString() + "", "" + Templatepath + ""));
+            ErrorReturn = Conversions.ToString(exObj.Run("FinalMacro", oGenPath, Templatepath));
 
             ErrorReturn = Strings.Replace(ErrorReturn, "'", "''", 1, -1, CompareMethod.Binary);
             string indexFilePath = oGenPath.ToString() + "/Generated_" + sTemplateName + ".xls";
