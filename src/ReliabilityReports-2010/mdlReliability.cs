@@ -62,11 +62,11 @@ namespace ReliabilityAnalysis
         static string OUINSTANCE;
         static string FleetId;
         static int RptOrder;
-        static string GetReportName;
+        static string GenReportName;
         static string RptGrp;
         static string YrMnt;
         static string ReportName;
-        static string GetLoginPath;
+        static string GetGenPath;
         static int FlagY;
         static int j;
         static string GetDocumentName;
@@ -403,7 +403,7 @@ namespace ReliabilityAnalysis
                         OUINSTANCE = dsConsGroup.Tables[0].Rows[j][0].ToString();
                         FleetId = dsConsGroup.Tables[0].Rows[j][1].ToString();
                         RptOrder =Conversions.ToInteger(dsConsGroup.Tables[0].Rows[j][2].ToString());
-                        GetReportName = dsConsGroup.Tables[0].Rows[j][3].ToString();
+                        GenReportName = dsConsGroup.Tables[0].Rows[j][3].ToString();
                         RptGrp = dsConsGroup.Tables[0].Rows[j][4].ToString();
                         YrMnt = dsConsGroup.Tables[0].Rows[j][5].ToString();
                         ReportName = dsConsGroup.Tables[0].Rows[j][6].ToString();
@@ -426,9 +426,9 @@ namespace ReliabilityAnalysis
 
                     AddBookMark();
                     FileName = YrMnt.ToString() + "_" + RptGrp;
-                    GetLoginPath = oGenPath;
+                    GetGenPath = oGenPath;
                     if (Operators.CompareString(ErrFlag, "N", false) == 0)
-                        ConsolidateWord(ref GetLoginPath, FileName);
+                        ConsolidateWord(ref GetGenPath, FileName);
                     else
                     {
                         return;
@@ -485,7 +485,7 @@ namespace ReliabilityAnalysis
                         OUINSTANCE = dsConsGroup.Tables[0].Rows[j][0].ToString();
                         FleetId = dsConsGroup.Tables[0].Rows[j][1].ToString();
                         RptOrder = Conversions.ToInteger(dsConsGroup.Tables[0].Rows[j][2].ToString());
-                        GetReportName = dsConsGroup.Tables[0].Rows[j][3].ToString();
+                        GenReportName = dsConsGroup.Tables[0].Rows[j][3].ToString();
                         YrMnt = dsConsGroup.Tables[0].Rows[j][5].ToString();
                         ReportName = dsConsGroup.Tables[0].Rows[j][6].ToString();
 
@@ -505,9 +505,9 @@ namespace ReliabilityAnalysis
 
                     AddBookMark();
                     FileName = YrMnt + "_" + FleetId;
-                    GetLoginPath = oGenPath.ToString();
+                    GetGenPath = oGenPath.ToString();
                     if (Operators.CompareString(ErrFlag, "N", false) == 0)
-                        ConsolidateWord(ref GetLoginPath, FileName);
+                        ConsolidateWord(ref GetGenPath, FileName);
                     else
                     {
                         return;
@@ -610,7 +610,7 @@ namespace ReliabilityAnalysis
 
         //The method below adds the date and page numbers to the footer of the final document,
         //saves it in Word format, records it and uploads it
-        public static void ConsolidateWord(ref string GetLoginPath, string FileName)
+        public static void ConsolidateWord(ref string GetGenPath, string FileName)
         {
 
             WebClient client;
@@ -640,7 +640,7 @@ namespace ReliabilityAnalysis
                 //save the final generated document
 
 
-                wdDoc.SaveAs(GetLoginPath + "/" + FileName + ".Docx");
+                wdDoc.SaveAs(GetGenPath + "/" + FileName + ".Docx");
 
 
 
@@ -674,7 +674,7 @@ namespace ReliabilityAnalysis
                 /*Code for FileTrasnfer*/
 
                 Sfilename = FileName + ".Docx";
-                genFilePath = GetLoginPath + "/" + FileName + ".Docx";
+                genFilePath = GetGenPath + "/" + FileName + ".Docx";
 
                 client = new WebClient();
 
@@ -718,7 +718,7 @@ namespace ReliabilityAnalysis
                 OUINSTANCE = dsConsGroup.Tables[0].Rows[j][0].ToString();
                 FleetId = dsConsGroup.Tables[0].Rows[j][1].ToString();
                 RptOrder =Conversions.ToInteger(dsConsGroup.Tables[0].Rows[j][2].ToString());
-                GetReportName = dsConsGroup.Tables[0].Rows[j][3].ToString();
+                GenReportName = dsConsGroup.Tables[0].Rows[j][3].ToString();
                 RptGrp = dsConsGroup.Tables[0].Rows[j][4].ToString();
                 YrMnt = dsConsGroup.Tables[0].Rows[j][5].ToString();
                 ReportName = dsConsGroup.Tables[0].Rows[j][6].ToString();
